@@ -27,5 +27,13 @@ namespace ThunderStorm.Tests
             Assert.Equal("O'Reilly", data.Rows[1]["Name"]);
             Assert.Equal("http://www.oreilly.com/", data.Rows[1]["Url"]);
         }
+
+        [Fact]
+        public void StoreErrorsReachTheCaller()
+        {
+            // create_Bookmarks shows such an error and closes the window.
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bookmarks.s3db"), "not a database");
+            Assert.ThrowsAny<Exception>(() => new SQLiteDatabase());
+        }
     }
 }
