@@ -164,79 +164,83 @@ namespace ThunderStorm
         }
 
         /// <summary>
-        /// Rebuilds the header of the currently selected tab, not of the tab that owns the sender.
-        /// A title change in a background tab therefore relabels whichever tab is selected.
+        /// Rebuilds the header of the tab that owns the sender, whether or not it is selected.
         /// </summary>
         private void webBrowser_DocumentTitleChanged(object sender, EventArgs e)
         {
-            TabItem tabitem = (TabItem)tabControl1.SelectedItem;
-            List<Visual> vlist = VisualTreeEnumHelper.GetAllControls((Visual)tabitem.Content);
-            foreach (Visual v in vlist)
+            // The header rebuilt is that of the tab whose DockPanel holds the browser that raised the
+            // event, which need not be the selected tab. A browser whose tab was closed is in no tab.
+            foreach (TabItem tabitem in tabControl1.Items.OfType<TabItem>().Where(t => t.Content != null
+                && VisualTreeEnumHelper.GetAllControls((Visual)t.Content).OfType<WindowsFormsHost>().Any(h => h.Child == sender)))
             {
-                if (v.GetType() == typeof(DockPanel))
+                List<Visual> vlist = VisualTreeEnumHelper.GetAllControls((Visual)tabitem.Content);
+                foreach (Visual v in vlist)
                 {
-                    DockPanel dpanel = (DockPanel)v;
-
-                    // This assumes every DockPanel found in the tab content already holds a
-                    // WindowsFormsHost as its first child. That is true here because this handler
-                    // is only attached to browsers that were just placed in such a panel.
-                    WindowsFormsHost wfh = (WindowsFormsHost)dpanel.Children[0];
-                    WebBrowser wb = (WebBrowser)wfh.Child;
-                    String dytitle = "";
-                    // Titles are cut to 15 characters to fit the 150-wide header. For example, a
-                    // 20-character title shows only its first 15.
-                    if (wb.DocumentTitle.Length > 15)
+                    if (v.GetType() == typeof(DockPanel))
                     {
-                        dytitle = wb.DocumentTitle.Substring(0, 15);
+                        DockPanel dpanel = (DockPanel)v;
+
+                        // This assumes every DockPanel found in the tab content already holds a
+                        // WindowsFormsHost as its first child. That is true here because this handler
+                        // is only attached to browsers that were just placed in such a panel.
+                        WindowsFormsHost wfh = (WindowsFormsHost)dpanel.Children[0];
+                        WebBrowser wb = (WebBrowser)wfh.Child;
+                        String dytitle = "";
+                        // Titles are cut to 15 characters to fit the 150-wide header. For example, a
+                        // 20-character title shows only its first 15.
+                        if (wb.DocumentTitle.Length > 15)
+                        {
+                            dytitle = wb.DocumentTitle.Substring(0, 15);
+                        }
+                        else
+                        {
+                            dytitle = wb.DocumentTitle;
+                        }
+
+                        // And now the header content
+                        DockPanel tabheader = new DockPanel();
+                        tabheader.Height = 25;
+                        tabheader.HorizontalAlignment = HorizontalAlignment.Left;
+                        tabheader.Name = "tabHeaderPanel";
+                        tabheader.VerticalAlignment = VerticalAlignment.Top;
+                        tabheader.Width = 150;
+
+                        Label tablabel = new Label();
+                        tablabel.Content = dytitle;
+                        tablabel.Height = 25;
+                        tablabel.VerticalAlignment = VerticalAlignment.Top;
+                        tablabel.HorizontalAlignment = HorizontalAlignment.Left;
+                        tablabel.Name = "tabLabel";
+                        tablabel.FontSize = 12;
+                        tablabel.VerticalContentAlignment = VerticalAlignment.Top;
+                        tabheader.Children.Add(tablabel);
+
+                        Button tabclosebtn = new Button();
+
+                        // The close button name must stay "tabCloseButton_<n>", with the n of the tab's own
+                        // name "TabItem_<n>", because CloseButtonClick splits on '_' and finds the tab by it.
+                        tabclosebtn.Name = "tabCloseButton_" + tabitem.Name.Split('_')[1];
+                        tabclosebtn.Width = 20;
+                        tabclosebtn.Height = 20;
+                        tabclosebtn.Padding = new Thickness(0);
+                        tabclosebtn.VerticalAlignment = VerticalAlignment.Center;
+                        tabclosebtn.HorizontalAlignment = HorizontalAlignment.Right;
+                        Image tabcloseimg = new Image();
+
+                        tabcloseimg.Height = 16;
+                        tabcloseimg.VerticalAlignment = VerticalAlignment.Center;
+                        tabcloseimg.HorizontalAlignment = HorizontalAlignment.Right;
+                        tabcloseimg.Name = "tabCloseImage";
+                        tabcloseimg.Stretch = Stretch.Fill;
+                        tabcloseimg.Width = 17;
+                        tabcloseimg.Style = (Style)this.Resources["CloseImageStyle"];
+
+                        tabclosebtn.Content = tabcloseimg;
+                        tabclosebtn.Click += new System.Windows.RoutedEventHandler(this.CloseButtonClick);
+                        tabheader.Children.Add(tabclosebtn);
+
+                        tabitem.Header = tabheader;
                     }
-                    else
-                    {
-                        dytitle = wb.DocumentTitle;
-                    }
-
-                    // And now the header content
-                    DockPanel tabheader = new DockPanel();
-                    tabheader.Height = 25;
-                    tabheader.HorizontalAlignment = HorizontalAlignment.Left;
-                    tabheader.Name = "tabHeaderPanel";
-                    tabheader.VerticalAlignment = VerticalAlignment.Top;
-                    tabheader.Width = 150;
-
-                    Label tablabel = new Label();
-                    tablabel.Content = dytitle;
-                    tablabel.Height = 25;
-                    tablabel.VerticalAlignment = VerticalAlignment.Top;
-                    tablabel.HorizontalAlignment = HorizontalAlignment.Left;
-                    tablabel.Name = "tabLabel";
-                    tablabel.FontSize = 12;
-                    tablabel.VerticalContentAlignment = VerticalAlignment.Top;
-                    tabheader.Children.Add(tablabel);
-
-                    Button tabclosebtn = new Button();
-
-                    // The close button name must stay "tabCloseButton_<index>", because
-                    // CloseButtonClick splits on '_' and parses the second part as the tab index.
-                    tabclosebtn.Name = "tabCloseButton_" + tabControl1.SelectedIndex;
-                    tabclosebtn.Width = 20;
-                    tabclosebtn.Height = 20;
-                    tabclosebtn.Padding = new Thickness(0);
-                    tabclosebtn.VerticalAlignment = VerticalAlignment.Center;
-                    tabclosebtn.HorizontalAlignment = HorizontalAlignment.Right;
-                    Image tabcloseimg = new Image();
-
-                    tabcloseimg.Height = 16;
-                    tabcloseimg.VerticalAlignment = VerticalAlignment.Center;
-                    tabcloseimg.HorizontalAlignment = HorizontalAlignment.Right;
-                    tabcloseimg.Name = "tabCloseImage";
-                    tabcloseimg.Stretch = Stretch.Fill;
-                    tabcloseimg.Width = 17;
-                    tabcloseimg.Style = (Style)this.Resources["CloseImageStyle"];
-
-                    tabclosebtn.Content = tabcloseimg;
-                    tabclosebtn.Click += new System.Windows.RoutedEventHandler(this.CloseButtonClick);
-                    tabheader.Children.Add(tabclosebtn);
-
-                    tabitem.Header = tabheader;
                 }
             }
         }
@@ -291,9 +295,9 @@ namespace ThunderStorm
             }
             else
             {
-                // Only spaces are replaced, so "cheap flights" becomes "q=cheap+flights". Other
-                // characters, such as "&" or "#", go into the query unescaped.
-                dynamicUrl = "http://www.google.com/search?q=" + dynamicUrl.Replace(" ", "+");
+                // The text is encoded as a query value, so "cheap flights" becomes "q=cheap+flights"
+                // and characters such as "&" or "#" stay part of the search.
+                dynamicUrl = "http://www.google.com/search?q=" + System.Net.WebUtility.UrlEncode(dynamicUrl);
             }
 
             return dynamicUrl;
@@ -449,9 +453,10 @@ namespace ThunderStorm
                         // closed, leaving only "+".
                         if (tabControl1.Items.Count > 1)
                         {
-                            // The selection moves to the previous index before the tab is removed.
-                            // For tab 0 this gives -1, which means no selection.
-                            tabControl1.SelectedIndex = tabidx - 1;
+                            // The selection moves to the tab before this one, by its position in
+                            // Items, before the tab is removed. For the first tab this gives -1,
+                            // which means no selection.
+                            tabControl1.SelectedIndex = tabControl1.Items.IndexOf(tabitem) - 1;
                             tabControl1.Items.Remove(tabitem);
 
                             break;
@@ -551,7 +556,7 @@ namespace ThunderStorm
             this.urlbox.Focus();
         }
 
-        private void createBookmark(String Name, String Url)
+        private Boolean createBookmark(String Name, String Url)
         {
             SQLiteDatabase db = new SQLiteDatabase();
             Dictionary<String, String> data = new Dictionary<String, String>();
@@ -561,15 +566,18 @@ namespace ThunderStorm
 
             try
             {
-                // An empty name or URL silently skips the insert, yet popupsubmit_Click still adds
-                // the menu item.
+                // An empty name or URL skips the insert, and popupsubmit_Click then adds no menu item.
                 if (!String.IsNullOrEmpty(Name) && !String.IsNullOrEmpty(Url))
+                {
                     db.Insert("bookmarks", data);
+                    return true;
+                }
             }
             catch (Exception fail)
             {
                 MessageBox.Show(fail.Message);
             }
+            return false;
         }
 
         private void bookmarkbtn_Click(object sender, RoutedEventArgs e)
@@ -592,17 +600,19 @@ namespace ThunderStorm
         private void popupsubmit_Click(object sender, RoutedEventArgs e)
         {
 
-            this.createBookmark(this.bName.Text, this.bUrl.Text);
-
-            MenuItem mi = new MenuItem();
-            mi.Header = this.bName.Text;
-            // The Tag holds the name that bookmarks_Click matches against the database rows.
-            // Unlike create_Bookmarks, it is not trimmed here.
-            mi.Tag = this.bName.Text;
-            mi.Click += new System.Windows.RoutedEventHandler(this.bookmarks_Click);
-            // Item 0 is the single "Bookmarks" entry declared in the window markup.
-            MenuItem booksmenu = (MenuItem)booksmarksmenu.Items.GetItemAt(0);
-            booksmenu.Items.Add(mi);
+            // The menu item is added only when the bookmark was stored.
+            if (this.createBookmark(this.bName.Text, this.bUrl.Text))
+            {
+                MenuItem mi = new MenuItem();
+                mi.Header = this.bName.Text;
+                // The Tag holds the name that bookmarks_Click matches against the database rows,
+                // as stored, like create_Bookmarks.
+                mi.Tag = this.bName.Text;
+                mi.Click += new System.Windows.RoutedEventHandler(this.bookmarks_Click);
+                // Item 0 is the single "Bookmarks" entry declared in the window markup.
+                MenuItem booksmenu = (MenuItem)booksmarksmenu.Items.GetItemAt(0);
+                booksmenu.Items.Add(mi);
+            }
 
             this.bName.Text = "";
             this.bUrl.Text = "";
@@ -623,9 +633,8 @@ namespace ThunderStorm
                 {
                     MenuItem i = new MenuItem();
                     i.Header = row["Name"].ToString();
-                    // The Tag is trimmed but the stored name is not, so a name with surrounding
-                    // spaces will not match in bookmarks_Click.
-                    i.Tag = (row["Name"].ToString()).Trim();
+                    // The Tag is the name as stored, which bookmarks_Click matches against the rows.
+                    i.Tag = row["Name"].ToString();
                     i.Click += new System.Windows.RoutedEventHandler(this.bookmarks_Click);
                     mi.Items.Add(i);
                 }
