@@ -168,8 +168,7 @@ namespace ThunderStorm
         /// </summary>
         private void webBrowser_DocumentTitleChanged(object sender, EventArgs e)
         {
-            // The header rebuilt is that of the tab whose DockPanel holds the browser that raised the
-            // event, which need not be the selected tab. A browser whose tab was closed is in no tab.
+            // A browser whose tab was closed is in no tab, so no header is rebuilt for it.
             foreach (TabItem tabitem in tabControl1.Items.OfType<TabItem>().Where(t => t.Content != null
                 && VisualTreeEnumHelper.GetAllControls((Visual)t.Content).OfType<WindowsFormsHost>().Any(h => h.Child == sender)))
             {
