@@ -27,6 +27,10 @@ namespace ThunderStorm
     /// </summary>
     public partial class MainWindow : Window
     {
+        // The number of the newest tab. TabItem_0 from the markup holds 0, and the number only
+        // goes up, so a tab never takes the number of one still open.
+        private Int32 lastTabNumber = 0;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -168,78 +172,81 @@ namespace ThunderStorm
         /// </summary>
         private void webBrowser_DocumentTitleChanged(object sender, EventArgs e)
         {
-            // A browser whose tab was closed is in no tab, so no header is rebuilt for it.
-            foreach (TabItem tabitem in tabControl1.Items.OfType<TabItem>().Where(t => t.Content != null
-                && VisualTreeEnumHelper.GetAllControls((Visual)t.Content).OfType<WindowsFormsHost>().Any(h => h.Child == sender)))
+            // The tab whose DockPanel holds the sender. A browser whose tab was closed is in no
+            // tab, so no header is rebuilt for it.
+            TabItem tabitem = tabControl1.Items.OfType<TabItem>().FirstOrDefault(t => t.Content != null
+                && VisualTreeEnumHelper.GetAllControls((Visual)t.Content).OfType<WindowsFormsHost>().Any(h => h.Child == sender));
+            if (tabitem == null)
             {
-                List<Visual> vlist = VisualTreeEnumHelper.GetAllControls((Visual)tabitem.Content);
-                foreach (Visual v in vlist)
+                return;
+            }
+            List<Visual> vlist = VisualTreeEnumHelper.GetAllControls((Visual)tabitem.Content);
+            foreach (Visual v in vlist)
+            {
+                if (v.GetType() == typeof(DockPanel))
                 {
-                    if (v.GetType() == typeof(DockPanel))
+                    DockPanel dpanel = (DockPanel)v;
+
+                    // This assumes every DockPanel found in the tab content already holds a
+                    // WindowsFormsHost as its first child. That is true here because this handler
+                    // is only attached to browsers that were just placed in such a panel.
+                    WindowsFormsHost wfh = (WindowsFormsHost)dpanel.Children[0];
+                    WebBrowser wb = (WebBrowser)wfh.Child;
+                    String dytitle = "";
+                    // Titles are cut to 15 characters to fit the 150-wide header. For example, a
+                    // 20-character title shows only its first 15.
+                    if (wb.DocumentTitle.Length > 15)
                     {
-                        DockPanel dpanel = (DockPanel)v;
-
-                        // This assumes every DockPanel found in the tab content already holds a
-                        // WindowsFormsHost as its first child. That is true here because this handler
-                        // is only attached to browsers that were just placed in such a panel.
-                        WindowsFormsHost wfh = (WindowsFormsHost)dpanel.Children[0];
-                        WebBrowser wb = (WebBrowser)wfh.Child;
-                        String dytitle = "";
-                        // Titles are cut to 15 characters to fit the 150-wide header. For example, a
-                        // 20-character title shows only its first 15.
-                        if (wb.DocumentTitle.Length > 15)
-                        {
-                            dytitle = wb.DocumentTitle.Substring(0, 15);
-                        }
-                        else
-                        {
-                            dytitle = wb.DocumentTitle;
-                        }
-
-                        // And now the header content
-                        DockPanel tabheader = new DockPanel();
-                        tabheader.Height = 25;
-                        tabheader.HorizontalAlignment = HorizontalAlignment.Left;
-                        tabheader.Name = "tabHeaderPanel";
-                        tabheader.VerticalAlignment = VerticalAlignment.Top;
-                        tabheader.Width = 150;
-
-                        Label tablabel = new Label();
-                        tablabel.Content = dytitle;
-                        tablabel.Height = 25;
-                        tablabel.VerticalAlignment = VerticalAlignment.Top;
-                        tablabel.HorizontalAlignment = HorizontalAlignment.Left;
-                        tablabel.Name = "tabLabel";
-                        tablabel.FontSize = 12;
-                        tablabel.VerticalContentAlignment = VerticalAlignment.Top;
-                        tabheader.Children.Add(tablabel);
-
-                        Button tabclosebtn = new Button();
-
-                        // The close button name must stay "tabCloseButton_<n>", with the n of the tab's own
-                        // name "TabItem_<n>", because CloseButtonClick splits on '_' and finds the tab by it.
-                        tabclosebtn.Name = "tabCloseButton_" + tabitem.Name.Split('_')[1];
-                        tabclosebtn.Width = 20;
-                        tabclosebtn.Height = 20;
-                        tabclosebtn.Padding = new Thickness(0);
-                        tabclosebtn.VerticalAlignment = VerticalAlignment.Center;
-                        tabclosebtn.HorizontalAlignment = HorizontalAlignment.Right;
-                        Image tabcloseimg = new Image();
-
-                        tabcloseimg.Height = 16;
-                        tabcloseimg.VerticalAlignment = VerticalAlignment.Center;
-                        tabcloseimg.HorizontalAlignment = HorizontalAlignment.Right;
-                        tabcloseimg.Name = "tabCloseImage";
-                        tabcloseimg.Stretch = Stretch.Fill;
-                        tabcloseimg.Width = 17;
-                        tabcloseimg.Style = (Style)this.Resources["CloseImageStyle"];
-
-                        tabclosebtn.Content = tabcloseimg;
-                        tabclosebtn.Click += new System.Windows.RoutedEventHandler(this.CloseButtonClick);
-                        tabheader.Children.Add(tabclosebtn);
-
-                        tabitem.Header = tabheader;
+                        dytitle = wb.DocumentTitle.Substring(0, 15);
                     }
+                    else
+                    {
+                        dytitle = wb.DocumentTitle;
+                    }
+
+                    // And now the header content
+                    DockPanel tabheader = new DockPanel();
+                    tabheader.Height = 25;
+                    tabheader.HorizontalAlignment = HorizontalAlignment.Left;
+                    tabheader.Name = "tabHeaderPanel";
+                    tabheader.VerticalAlignment = VerticalAlignment.Top;
+                    tabheader.Width = 150;
+
+                    Label tablabel = new Label();
+                    tablabel.Content = dytitle;
+                    tablabel.Height = 25;
+                    tablabel.VerticalAlignment = VerticalAlignment.Top;
+                    tablabel.HorizontalAlignment = HorizontalAlignment.Left;
+                    tablabel.Name = "tabLabel";
+                    tablabel.FontSize = 12;
+                    tablabel.VerticalContentAlignment = VerticalAlignment.Top;
+                    tabheader.Children.Add(tablabel);
+
+                    Button tabclosebtn = new Button();
+
+                    // The close button name must stay "tabCloseButton_<n>", with the n of the tab's own
+                    // name "TabItem_<n>", because CloseButtonClick splits on '_' and finds the tab by it.
+                    tabclosebtn.Name = "tabCloseButton_" + tabitem.Name.Split('_')[1];
+                    tabclosebtn.Width = 20;
+                    tabclosebtn.Height = 20;
+                    tabclosebtn.Padding = new Thickness(0);
+                    tabclosebtn.VerticalAlignment = VerticalAlignment.Center;
+                    tabclosebtn.HorizontalAlignment = HorizontalAlignment.Right;
+                    Image tabcloseimg = new Image();
+
+                    tabcloseimg.Height = 16;
+                    tabcloseimg.VerticalAlignment = VerticalAlignment.Center;
+                    tabcloseimg.HorizontalAlignment = HorizontalAlignment.Right;
+                    tabcloseimg.Name = "tabCloseImage";
+                    tabcloseimg.Stretch = Stretch.Fill;
+                    tabcloseimg.Width = 17;
+                    tabcloseimg.Style = (Style)this.Resources["CloseImageStyle"];
+
+                    tabclosebtn.Content = tabcloseimg;
+                    tabclosebtn.Click += new System.Windows.RoutedEventHandler(this.CloseButtonClick);
+                    tabheader.Children.Add(tabclosebtn);
+
+                    tabitem.Header = tabheader;
                 }
             }
         }
@@ -330,10 +337,9 @@ namespace ThunderStorm
 
                         TabItem tab = new TabItem();
                         tab.Style = (Style)this.Resources["TabStyle"];
-                        // The count is taken after "+" is removed, so the new tab's number equals
-                        // its index. For example, with one existing tab it becomes "TabItem_1", at
-                        // index 1.
-                        tab.Name = "TabItem_" + tabControl1.Items.Count;
+                        // The new tab takes the next number, whatever tabs were closed before. For
+                        // example, after TabItem_1 was made and TabItem_0 closed, it becomes "TabItem_2".
+                        tab.Name = "TabItem_" + (++this.lastTabNumber);
                         DockPanel tabheader = new DockPanel();
 
                         tabheader.Height = 25;
@@ -352,9 +358,9 @@ namespace ThunderStorm
 
                         Button tabclosebtn = new Button();
 
-                        // Uses the same count as the tab name, so that CloseButtonClick can find
+                        // Uses the same number as the tab name, so that CloseButtonClick can find
                         // this tab by the number after '_'.
-                        tabclosebtn.Name = "tabCloseButton_" + tabControl1.Items.Count;
+                        tabclosebtn.Name = "tabCloseButton_" + this.lastTabNumber;
                         tabclosebtn.Width = 20;
                         tabclosebtn.Height = 20;
                         tabclosebtn.Margin = new Thickness(0);
@@ -411,10 +417,10 @@ namespace ThunderStorm
                                 {
                                     WindowsFormsHost wfh = (WindowsFormsHost)dpanel.Children[0];
                                     WebBrowser wb = (WebBrowser)wfh.Child;
-                                    // A browser that has not navigated yet can have a null Url.
-                                    // This line assumes that every tab holding a browser has
-                                    // already navigated.
-                                    this.urlbox.Text = wb.Url.ToString();
+                                    // A browser whose first page has not loaded yet has a null Url,
+                                    // and then the address bar is left empty, as for a tab with no
+                                    // browser.
+                                    this.urlbox.Text = wb.Url == null ? "" : wb.Url.ToString();
                                     this.urlbox.SelectAll();
                                 }
                                 else
@@ -674,7 +680,7 @@ namespace ThunderStorm
 
                         TabItem tab = new TabItem();
                         tab.Style = (Style)this.Resources["TabStyle"];
-                        tab.Name = "TabItem_" + tabControl1.Items.Count;
+                        tab.Name = "TabItem_" + (++this.lastTabNumber);
                         DockPanel tabheader = new DockPanel();
 
                         tabheader.Height = 25;
@@ -693,7 +699,7 @@ namespace ThunderStorm
 
                         Button tabclosebtn = new Button();
 
-                        tabclosebtn.Name = "tabCloseButton_" + tabControl1.Items.Count;
+                        tabclosebtn.Name = "tabCloseButton_" + this.lastTabNumber;
                         tabclosebtn.Width = 20;
                         tabclosebtn.Height = 20;
                         tabclosebtn.Margin = new Thickness(0);
