@@ -38,7 +38,7 @@ namespace ThunderStorm
             // selection change, including ones made in code, runs the tab-switching handler.
             this.tabControl1.SelectionChanged += new SelectionChangedEventHandler(this.tabControl1_SelectedIndexChanged);
             // Runs in the constructor, so a database failure while loading bookmarks shows a
-            // message and closes the window before it is ever used.
+            // message and closes the window as soon as it is shown.
             this.create_Bookmarks();
         }
 
@@ -489,8 +489,9 @@ namespace ThunderStorm
                         {
                             Boolean gobackn = wb.GoBack();
                             this.urlbox.Text = wb.Url.ToString();
-                            // A new subscription is added on every click, so after several clicks
-                            // the handler runs several times per page load.
+                            // The handler is taken off before it is added, so however many clicks
+                            // there are, it runs once per page load.
+                            wb.DocumentCompleted -= new WebBrowserDocumentCompletedEventHandler(webBrowser_DocumentCompleted);
                             wb.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser_DocumentCompleted);
                         }
                         this.urlbox.SelectAll();
@@ -523,6 +524,7 @@ namespace ThunderStorm
                             Boolean goforwardn = wb.GoForward();
                         }
                         this.urlbox.SelectAll();
+                        wb.DocumentCompleted -= new WebBrowserDocumentCompletedEventHandler(webBrowser_DocumentCompleted);
                         wb.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser_DocumentCompleted);
                     }
                     else
@@ -649,7 +651,9 @@ namespace ThunderStorm
                 String output = "The following error has occurred:\n\n";
                 output = output + fail.Message.ToString() + "\n\n";
                 MessageBox.Show(output);
-                this.Close();
+                // A window closed in its constructor cannot be shown, so the close waits until
+                // the start has shown it.
+                this.Dispatcher.BeginInvoke(new Action(this.Close));
             }
 
         }
