@@ -156,7 +156,6 @@ namespace ThunderStorm
         /// </summary>
         private void webBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            TabItem tabitem = (TabItem)tabControl1.SelectedItem;
             this.urlbox.Text = e.Url.ToString();
             ((WebBrowser)sender).Document.Window.Error += new HtmlElementErrorEventHandler(Window_Error);
         }
@@ -253,7 +252,7 @@ namespace ThunderStorm
 
         private String appendURLSuffix(String suffix)
         {
-            String dynamicUrl = (String)urlbox.Text;
+            String dynamicUrl = urlbox.Text;
             dynamicUrl += suffix;
             urlbox.Text = dynamicUrl;
 
@@ -266,7 +265,7 @@ namespace ThunderStorm
         /// </summary>
         private String getURL()
         {
-            String dynamicUrl = (String)urlbox.Text;
+            String dynamicUrl = urlbox.Text;
 
             String[] suffixes = { ".com", ".org", ".net", ".gov", ".in", ".uk" };
             Boolean hassuffix = false;
@@ -487,7 +486,7 @@ namespace ThunderStorm
                         WebBrowser wb = (WebBrowser)wfh.Child;
                         if (wb.CanGoBack)
                         {
-                            Boolean gobackn = wb.GoBack();
+                            wb.GoBack();
                             this.urlbox.Text = wb.Url.ToString();
                             // The handler is taken off before it is added, so however many clicks
                             // there are, it runs once per page load.
@@ -521,7 +520,7 @@ namespace ThunderStorm
                         WebBrowser wb = (WebBrowser)wfh.Child;
                         if (wb.CanGoForward)
                         {
-                            Boolean goforwardn = wb.GoForward();
+                            wb.GoForward();
                         }
                         this.urlbox.SelectAll();
                         wb.DocumentCompleted -= new WebBrowserDocumentCompletedEventHandler(webBrowser_DocumentCompleted);
@@ -649,7 +648,7 @@ namespace ThunderStorm
             catch (Exception fail)
             {
                 String output = "The following error has occurred:\n\n";
-                output = output + fail.Message.ToString() + "\n\n";
+                output = output + fail.Message + "\n\n";
                 MessageBox.Show(output);
                 // A window closed in its constructor cannot be shown, so the close waits until
                 // the start has shown it.
@@ -780,7 +779,7 @@ namespace ThunderStorm
             catch (Exception fail)
             {
                 String output = "The following error has occurred:\n\n";
-                output = output + fail.Message.ToString() + "\n\n";
+                output = output + fail.Message + "\n\n";
                 MessageBox.Show(output);
                 this.Close();
             }
