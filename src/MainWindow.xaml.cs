@@ -445,13 +445,13 @@ namespace ThunderStorm
 
             String btnName = btnSender.Name;
             String[] btnNameArray = btnName.Split('_');
-            Int32 tabidx = Int32.Parse(btnNameArray[1]);
+            Int32 tabNumber = Int32.Parse(btnNameArray[1]);
 
             if (btnNameArray[0].Equals("tabCloseButton"))
             {
                 foreach (TabItem tabitem in tabControl1.Items)
                 {
-                    if (tabitem.Name.Equals("TabItem_" + tabidx))
+                    if (tabitem.Name.Equals("TabItem_" + tabNumber))
                     {
                         // The count includes the "+" tab, so the last real tab can still be
                         // closed, leaving only "+".
